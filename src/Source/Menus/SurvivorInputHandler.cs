@@ -1,0 +1,52 @@
+using Microsoft.Xna.Framework;
+using System.Collections.Generic;
+
+namespace XNA_Minesweeper.Menus
+{
+    public class SurvivorInputHandler : BaseInputHandler
+    {
+        public SurvivorInputHandler(Game1 game)
+            : base(game)
+        {
+        }
+
+        public void Update(GameTime gameTime, GameBoard gameBoard, SurvivorGameplay gameplay, List<PlayerInfo> players, ref int currentPlayerTurn)
+        {
+            foreach (var v in players)
+            {
+                if (!v.NetworkPlayer && v.PlayerNum == currentPlayerTurn && v.InGame)
+                {
+                    MoveCursor(gameTime, game, gameBoard, v, null);
+                    CheckBButtonPressed(gameTime, gameBoard, v);
+                    CheckAButtonBattle(gameBoard, v);
+                    if ((v.NetworkGamer == null || v.NetworkGamer.IsHost))
+                    {
+                        if (CheckPlayerPressedA(v, gameBoard, gameplay, players))
+                        {
+                            return;
+                        }
+                    }
+                }
+            }
+        }
+
+        public bool CheckPlayerPressedA(PlayerInfo player, GameBoard gameBoard, SurvivorGameplay gameplay, List<PlayerInfo> players)
+        {
+            if (player.PressedA)
+            {
+                if (gameBoard.Tiles[(int)player.CursorPos.Y * gameBoard.Width + (int)player.CursorPos.X].VisibleType == TileType.TileBombWrong)
+                {
+                    player.Lives--;
+
+                    if (player.Lives == 0)
+                    {
+                        player.IsAlive = false;
+                    }
+                }
+                gameplay.NextPlayersTurn();
+            }
+
+            return player.PressedA;
+        }
+    }
+}
