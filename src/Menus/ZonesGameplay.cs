@@ -25,7 +25,7 @@ namespace XNA_Minesweeper.Menus
             foreach (PlayerInfo player in players)
                 player.Lives = 3;
 
-            if (networking.InGame == InGameState.NotInGame)
+            if (networking.InGame == Networking.GameStatus.NotConnected)
             {
                 StartLocalGame();
             }

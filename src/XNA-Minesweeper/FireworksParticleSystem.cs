@@ -42,7 +42,7 @@ namespace XNA_Minesweeper
             minScale = 0.25f;
             maxScale = 0.3f;
 
-            spriteBlendMode = SpriteBlendMode.Additive;
+            spriteBlendMode = BlendState.Additive;
         }
 
         public void SetParticleLocation(Vector2 screenPos)

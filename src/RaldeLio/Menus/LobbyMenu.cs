@@ -154,7 +154,7 @@ namespace XNA_Minesweeper.Menus
                     break;
             }
             
-            if (networking.InGame != Networking.GameStatus.NoGame)
+            if (networking.InGame != Networking.GameStatus.NotConnected)
             {
                 if (!networking.IsHost)
                 {
@@ -433,7 +433,7 @@ namespace XNA_Minesweeper.Menus
             {
                 m_players.Clear();
 
-                if (networking.InGame == Networking.GameStatus.NoGame)
+                if (networking.InGame == Networking.GameStatus.NotConnected)
                 {
                     SetOnlineOptions(true);
                     SetInviteOptions(true);
@@ -459,7 +459,7 @@ namespace XNA_Minesweeper.Menus
                     SetOnlineOptions(false);
                 }
 
-                if (networking.InGame == Networking.GameStatus.NoGame)
+                if (networking.InGame == Networking.GameStatus.NotConnected)
                 {
                     SetOnlineOptions(true);
 
@@ -514,7 +514,7 @@ namespace XNA_Minesweeper.Menus
                 // need to allow start game in offline mode or not
                 if (!showingStartOptions && m_players.Count > 1)
                 {
-                    if (networking.InGame == Networking.GameStatus.NoGame || networking.IsHost)
+                    if (networking.InGame == Networking.GameStatus.NotConnected || networking.IsHost)
                     {
                         SetStartOptions(true);
                     }
@@ -558,7 +558,7 @@ namespace XNA_Minesweeper.Menus
                 signedInGamersPlaying.Add(e.Gamer);
 
                 // If we are in an online session, add this gamer to it
-                if (networking.InGame != Networking.GameStatus.NoGame && e.Gamer.IsSignedInToLive)
+                if (networking.InGame != Networking.GameStatus.NotConnected && e.Gamer.IsSignedInToLive)
                 {
                     networking.AddLocalGamer(e.Gamer);
                 }
@@ -585,7 +585,7 @@ namespace XNA_Minesweeper.Menus
             {
                 if (quitTriggered == (int)triggeringPlayer)
                 {
-                    if (networking.InGame != Networking.GameStatus.NoGame)
+                    if (networking.InGame != Networking.GameStatus.NotConnected)
                     {
                         // If we are in an online session, end it
                         inOnlineGame = false;
@@ -617,7 +617,7 @@ namespace XNA_Minesweeper.Menus
             // Update base class
             base.Update(gameTime);
 
-            if (networking.InGame != Networking.GameStatus.NoGame && m_players.Count == 4
+            if (networking.InGame != Networking.GameStatus.NotConnected && m_players.Count == 4
                 && networking.IsHost && networking.IsEveryoneReady && showWaitingText)
             {
                 // Stop the waiting-for-players text since we know we have 4 players
@@ -668,7 +668,7 @@ namespace XNA_Minesweeper.Menus
 
                 if (gamerAtController != null)
                 {
-                    if (networking.InGame != Networking.GameStatus.NoGame)
+                    if (networking.InGame != Networking.GameStatus.NotConnected)
                     {
                         // If we are in an online session, start it
                         if (networking.IsHost && gamerAtController.IsSignedInToLive && networking.IsEveryoneReady)
@@ -713,7 +713,7 @@ namespace XNA_Minesweeper.Menus
                         signedInGamersPlaying.Add(gamerAtController);
 
                         // If we are in an online session, add this gamer to it
-                        if (networking.InGame != Networking.GameStatus.NoGame)
+                        if (networking.InGame != Networking.GameStatus.NotConnected)
                         {
                             networking.AddLocalGamer(gamerAtController);
                         }

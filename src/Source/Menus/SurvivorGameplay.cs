@@ -35,7 +35,7 @@ namespace XNA_Minesweeper.Menus
 			m_playerCursors[3] = game.Content.Load<Texture2D>("Textures/Tiles/selection4");
 
 			// Local or Networked?
-			if (networking.InGame == false)
+			if (networking.InGame == Networking.GameStatus.NotConnected)
 			{
 				StartLocalGame();
 			}

@@ -25,6 +25,10 @@ namespace XNA_Minesweeper
             /// </summary>
             protected const float fadeTime = 1.0f;
 
+            protected const float MaxTimeForFade = fadeTime;
+
+            protected const int PixelsPerTile = GameBoard.m_tileWidth;
+
             /// <summary>
             /// The period used to advance the pulsing selection timer
             /// </summary>

@@ -236,7 +236,7 @@ namespace XNA_Minesweeper.Menus
 
                 networking = Networking.Instance;
                 networking.GameEnded += new EventHandler<GameEndedEventArgs>(networking_GameEnded);
-                if (networking.InGame != InGameState.NotInGame)
+                if (networking.InGame != Networking.GameStatus.NotConnected)
                 {
                     if (networking.IsHost)
                     {
@@ -314,7 +314,7 @@ namespace XNA_Minesweeper.Menus
                 else
                 {
                     GameManager.GameStateData.GameState = GameState.MultiMenu;
-                    if (networking.InGame != InGameState.NotInGame)
+                    if (networking.InGame != Networking.GameStatus.NotConnected)
                     {
                         networking.Reset();
                     }
@@ -343,7 +343,7 @@ namespace XNA_Minesweeper.Menus
                 }
                 else
                 {
-                    if (networking.InGame != InGameState.NotInGame)
+                    if (networking.InGame != Networking.GameStatus.NotConnected)
                     {
                         networking.EndGame();
                     }
@@ -362,7 +362,7 @@ namespace XNA_Minesweeper.Menus
 
             if (networking != null)
             {
-                if (networking.InGame != InGameState.NotInGame)
+                if (networking.InGame != Networking.GameStatus.NotConnected)
                 {
                     networking.Update();
                 }

@@ -78,7 +78,7 @@ namespace XNA_Minesweeper.Menus
 			particleGemSmoke = new GemSmokeParticleSystem(game, 2);
 
 			// Start the game depending on if we're in local or network mode
-			if (networking.InGame == InGameType.None)
+			if (networking.InGame == Networking.GameStatus.NotConnected)
 			{
 				// local mode
 				StartLocalGame();

@@ -162,13 +162,9 @@ namespace XNA_Minesweeper
 
                 graphics.GraphicsDevice.Textures[1] = gameLogo1;
 
-                gameManagerBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Deferred, SaveStateMode.None);
-                titleEffect.Begin();
-                titleEffect.CurrentTechnique.Passes[0].Begin();
+                gameManagerBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive, null, null, null, titleEffect);
                     gameManagerBatch.Draw(gameLogo, new Vector2(130, 0), new Color(1f, 1f, 1f, 1f));
                 gameManagerBatch.End();
-                titleEffect.CurrentTechnique.Passes[0].End();
-                titleEffect.End();
             }
         }
 
@@ -206,6 +202,7 @@ namespace XNA_Minesweeper
 
                 case GameState.CreditsMenu:
                     SetPresence(GamerPresenceMode.WatchingCredits);
+                    currentMenu = new CreditsMenu(graphics, menuRenderer);
                     break;
 
                 case GameState.CoOpMenu:

@@ -19,6 +19,8 @@ namespace XNA_Minesweeper
         private static List<Texture2D> m_fnameTexDictionary = new List<Texture2D>();
         public const int m_tileWidth = 24;
         public const int m_tileHeight = 24;
+        public const int XResolution = 1280;
+        public const int YResolution = 720;
 
         private List<Tile> m_tiles = new List<Tile>();
         private List<Vector2> m_bombs = new List<Vector2>();

@@ -26,7 +26,7 @@ namespace XNA_Minesweeper.Menus
             : base(gdm, game, players, gameState, GameState.CoOpMenu)
         {
             m_inputHandler = new CoopInputHandler(m_game);
-            if (networking.InGame == false)
+            if (networking.InGame == Networking.GameStatus.NotConnected)
                 StartLocalGame();
             else
             {
