@@ -46,14 +46,76 @@ namespace XNA_Minesweeper.Tests
             get { return Manager.CurrentGameState; }
         }
 
+        public GameBoard Board
+        {
+            get
+            {
+                SoloGameplay solo = Menu as SoloGameplay;
+                return (solo != null) ? solo.GameBoard : ((BaseOnlineGameplay)Menu).GameBoard;
+            }
+        }
+
         // One frame of the game's own update and render, with the input states as the test set them.
-        public void Step(float seconds = 1f / 60f)
+        // Returns false when the game asks to quit.
+        public bool Step(float seconds = 1f / 60f)
         {
             TimeSpan elapsed = TimeSpan.FromSeconds(seconds);
             total += elapsed;
             GameTime time = new GameTime(total, elapsed);
-            Manager.Update(time);
+
+            // The helper's own frame start (a held A waits for its release), keeping the test's input states
+            GamePadHelper pad = Game.GamePadHelper;
+            KeyboardState prevKeyboard = pad.prevKeyboardState;
+            KeyboardState keyboard = pad.currKeyboardState;
+            GamePadState[] last = (GamePadState[])pad.LastGamePadState.Clone();
+            GamePadState[] curr = (GamePadState[])pad.CurrGamePadState.Clone();
+            pad.Update(time);
+            pad.prevKeyboardState = prevKeyboard;
+            pad.currKeyboardState = keyboard;
+            Array.Copy(last, pad.LastGamePadState, 4);
+            Array.Copy(curr, pad.CurrGamePadState, 4);
+
+            bool running = Manager.Update(time);
             Manager.Render();
+            return running;
+        }
+
+        // Back to a fresh start screen, then through it (Enter) to the main menu.
+        public void Home()
+        {
+            if (Menu is BaseOnlineGameplay)
+            {
+                ((BaseOnlineGameplay)Menu).Dispose();
+            }
+            Manager.GoToLobby(GameState.StartMenu);
+            Wait(3f);
+            Press(Keys.Enter);
+            Assert.Equal(GameState.MainMenu, State);
+        }
+
+        // Right until the menu's selection is the one wanted.
+        public void Choose(Func<int> selection, int wanted)
+        {
+            for (int i = 0; i < 8 && selection() != wanted; i++)
+            {
+                Press(Keys.Right);
+            }
+            Assert.Equal(wanted, selection());
+        }
+
+        // Keys held down for some frames, then released.
+        public void Hold(Keys key, int frames)
+        {
+            GamePadHelper pad = Game.GamePadHelper;
+            for (int i = 0; i < frames; i++)
+            {
+                pad.prevKeyboardState = pad.currKeyboardState;
+                pad.currKeyboardState = new KeyboardState(key);
+                Step();
+            }
+            pad.prevKeyboardState = pad.currKeyboardState;
+            pad.currKeyboardState = new KeyboardState();
+            Step();
         }
 
         public void Wait(float seconds)
@@ -64,15 +126,17 @@ namespace XNA_Minesweeper.Tests
             }
         }
 
-        public void Press(params Keys[] keys)
+        // Returns false when the press made the game ask to quit.
+        public bool Press(params Keys[] keys)
         {
             GamePadHelper pad = Game.GamePadHelper;
             pad.prevKeyboardState = new KeyboardState();
             pad.currKeyboardState = new KeyboardState(keys);
-            Step();
+            bool running = Step();
             pad.prevKeyboardState = pad.currKeyboardState;
             pad.currKeyboardState = new KeyboardState();
             Step();
+            return running;
         }
 
         public void Press(PlayerIndex player, Buttons button)
