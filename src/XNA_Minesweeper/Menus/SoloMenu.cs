@@ -6,10 +6,10 @@ using Microsoft.Xna.Framework.GamerServices;
 namespace XNA_Minesweeper.Menus
 {
     /// <summary>
-    /// The solo menu: Easy, Medium or Hard, with the board size and the best
-    /// time of the chosen difficulty.  Left/Right choose, Start/A plays, Back returns.
+    /// The solo menu: Easy, Medium or Hard, with the board size and the best time of the
+    /// chosen difficulty. The game is played by the gamer signed in at the choosing controller.
     /// </summary>
-    public class SoloMenu : MenuBase
+    public class SoloMenu : ChoiceMenu
     {
         public enum SoloMenuSelection
         {
@@ -18,150 +18,53 @@ namespace XNA_Minesweeper.Menus
             HardSweeper
         }
 
-        private static readonly string[] names = { "EASY", "MEDIUM", "HARD" };
-        private static readonly GameState[] states =
-            { GameState.SoloEasy, GameState.SoloMedium, GameState.SoloHard };
         private static readonly SoloModeDifficulty[] difficulties =
             { SoloModeDifficulty.EASY, SoloModeDifficulty.MEDIUM, SoloModeDifficulty.HARD };
+        private static readonly int[,] sizes =
+        {
+            { SoloGameplay.easyWidth, SoloGameplay.easyHeight, SoloGameplay.easyBombs },
+            { SoloGameplay.mediumWidth, SoloGameplay.mediumHeight, SoloGameplay.mediumBombs },
+            { SoloGameplay.hardWidth, SoloGameplay.hardHeight, SoloGameplay.hardBombs },
+        };
 
         private Game1 game;
-        private MenuRenderer menuRenderer;
-        private int[,] soloFrame = new int[12, 28];
-        private SoloMenuSelection selection;
 
         public SoloMenu(GraphicsDeviceManager gdm, Game1 game, MenuRenderer mr, SoloMenuSelection selection)
-            : base(gdm)
+            : base(gdm, mr, (int)selection, "-SOLO-",
+                new string[] { "EASY", "MEDIUM", "HARD" },
+                new GameState[] { GameState.SoloEasy, GameState.SoloMedium, GameState.SoloHard },
+                6, 2)
         {
             this.game = game;
-            menuRenderer = mr;
-            this.selection = selection;
-
-            menuRenderer.DrawArrow = true;
-            BuildFrame();
-            menuRenderer.LoadNextFrame(soloFrame);
+            Show();
         }
 
-        private void BuildFrame()
+        protected override void WriteDetails()
         {
-            Array.Clear(soloFrame, 0, soloFrame.Length);
-            WriteCentered(1, "-SOLO-");
+            WriteCentered(8, sizes[selection, 0] + "X" + sizes[selection, 1] + "  " + sizes[selection, 2] + " BOMBS");
 
-            // Three blocks of 6x3 tiles; the chosen one in its menu colour, pulsing
-            int count = names.Length;
-            int width = 6;
-            int gap = 2;
-            int left = (28 - (count * width + (count - 1) * gap)) / 2;
-            int code = 2 + (int)selection;
-            for (int i = 0; i < count; i++)
-            {
-                for (int y = 3; y <= 5; y++)
-                {
-                    for (int x = 0; x < width; x++)
-                    {
-                        soloFrame[y, left + i * (width + gap) + x] = (i == (int)selection) ? code : 1;
-                    }
-                }
-            }
-            menuRenderer.SelectedTile = code;
-
-            int boardWidth, boardHeight, bombs;
-            switch (selection)
-            {
-                case SoloMenuSelection.EasySweeper:
-                    boardWidth = SoloGameplay.easyWidth;
-                    boardHeight = SoloGameplay.easyHeight;
-                    bombs = SoloGameplay.easyBombs;
-                    break;
-                case SoloMenuSelection.MediumSweeper:
-                    boardWidth = SoloGameplay.mediumWidth;
-                    boardHeight = SoloGameplay.mediumHeight;
-                    bombs = SoloGameplay.mediumBombs;
-                    break;
-                default:
-                    boardWidth = SoloGameplay.hardWidth;
-                    boardHeight = SoloGameplay.hardHeight;
-                    bombs = SoloGameplay.hardBombs;
-                    break;
-            }
-
-            WriteCentered(7, names[(int)selection]);
-            WriteCentered(8, boardWidth + "X" + boardHeight + "  " + bombs + " BOMBS");
-
-            List<float> bestScores = game.SaveDataManager.GetSoloHighScores(difficulties[(int)selection]);
+            List<float> bestScores = game.SaveDataManager.GetSoloHighScores(difficulties[selection]);
             if (bestScores.Count > 0)
             {
                 WriteCentered(9, "BEST " + String.Format("{0,6:0.00}", bestScores[0]) + " SECONDS");
             }
 
-            soloFrame[11, 5] = -1;
-            MenuRenderer.WriteTextToDisplay(soloFrame, 7, 11, "SELECT");
-            soloFrame[11, 16] = -2;
-            MenuRenderer.WriteTextToDisplay(soloFrame, 18, 11, "BACK");
+            WriteSelectAndBack();
         }
 
-        private void WriteCentered(int row, string text)
+        protected override bool CanPick(int controller)
         {
-            MenuRenderer.WriteTextToDisplay(soloFrame, (28 - text.Length) / 2, row, text);
-        }
-
-        private void Move(int step)
-        {
-            int count = names.Length;
-            selection = (SoloMenuSelection)(((int)selection + step + count) % count);
-            menuMove.Play();
-            BuildFrame();
-            menuRenderer.LoadNextFrame(soloFrame, true);
-        }
-
-        public override bool Update(GameTime gameTime)
-        {
-            if (CheckQuitTriggered())
+            if (Guide.IsVisible)
             {
-                menuBack.Play();
-                GameManager.GameStateData.GameState = GameState.MainMenu;
                 return false;
             }
 
-            int id = GetStartTriggered();
-            if (id >= 0 && !Guide.IsVisible)
+            if (!IsControllerSignedIn((PlayerIndex)controller))
             {
-                // The game is played by the gamer signed in at that controller
-                if (!IsControllerSignedIn((PlayerIndex)id))
-                {
-                    Guide.ShowSignIn(1, false);
-                }
-
-                if (IsControllerSignedIn((PlayerIndex)id))
-                {
-                    menuSelect.Play();
-                    GameManager.GameStateData.TriggeredBy = id;
-                    GameManager.GameStateData.GameState = states[(int)selection];
-                    return false;
-                }
+                Guide.ShowSignIn(1, false);
             }
 
-            if (IsLeftTriggered())
-            {
-                Move(-1);
-            }
-            else if (IsRightTriggered())
-            {
-                Move(1);
-            }
-
-            base.Update(gameTime);
-            menuRenderer.Update((float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000);
-
-            return true;
-        }
-
-        public override void Render()
-        {
-            spriteBatch.Begin();
-            menuRenderer.Draw(spriteBatch);
-            spriteBatch.End();
-
-            base.Render();
+            return IsControllerSignedIn((PlayerIndex)controller);
         }
 
         /// <summary>
@@ -169,7 +72,7 @@ namespace XNA_Minesweeper.Menus
         /// </summary>
         public SoloMenuSelection Selection
         {
-            get { return selection; }
+            get { return (SoloMenuSelection)selection; }
         }
     }
 }
