@@ -63,12 +63,14 @@ namespace XNA_Minesweeper.Tests
             total += elapsed;
             GameTime time = new GameTime(total, elapsed);
 
-            // The helper's own frame start (a held A waits for its release), keeping the test's input states
+            // The frame start of the game loop (sounds that have ended are freed, a held A waits for its
+            // release), keeping the test's input states
             GamePadHelper pad = Game.GamePadHelper;
             KeyboardState prevKeyboard = pad.prevKeyboardState;
             KeyboardState keyboard = pad.currKeyboardState;
             GamePadState[] last = (GamePadState[])pad.LastGamePadState.Clone();
             GamePadState[] curr = (GamePadState[])pad.CurrGamePadState.Clone();
+            FrameworkDispatcher.Update();
             pad.Update(time);
             pad.prevKeyboardState = prevKeyboard;
             pad.currKeyboardState = keyboard;

@@ -270,6 +270,7 @@ namespace XNA_Minesweeper
                         {
                             networkSession = NetworkSession.Join(session);
                             connected = true;
+                            break;
                         }
                         catch
                         {
