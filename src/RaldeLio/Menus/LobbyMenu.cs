@@ -101,7 +101,6 @@ namespace XNA_Minesweeper.Menus
         {
             this.gameState = gameState;
             menuRenderer = mr;
-            triggeringPlayer = (PlayerIndex)triggeredBy;
 
             menuRenderer.DrawArrow = false;
             menuRenderer.SelectedTile = 2;
@@ -179,6 +178,7 @@ namespace XNA_Minesweeper.Menus
 
             if (!fromReset)
             {
+                triggeringPlayer = (PlayerIndex)triggeredBy;
                 signedInGamersPlaying.Clear();
 
                 foreach (SignedInGamer gamer in Gamer.SignedInGamers)

@@ -115,6 +115,8 @@ namespace XNA_Minesweeper.Menus
 					if (m_gameboard.Tiles[(int)furthestTilePos.Y * m_gameboard.Width + (int)furthestTilePos.X].VisibleType == TileType.TileBombWrong)
 					{
 						Players[m_currentPlayerTurn].Lives--;
+						if (Players[m_currentPlayerTurn].Lives == 0)
+							Players[m_currentPlayerTurn].IsAlive = false;
 					}
 					NextPlayersTurn();
 

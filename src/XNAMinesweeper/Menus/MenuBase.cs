@@ -419,7 +419,7 @@ namespace XNA_Minesweeper
                     return 0;
                 }
 
-                int val = GetButtonTriggered(Buttons.A);
+                int val = GetButtonTriggered(Buttons.Start);
                 return val;
             }
 
