@@ -15,6 +15,7 @@ namespace XNA_Minesweeper.Menus
         public void Update(GameTime gameTime, GameBoard gameBoard, GemGameplay gameplay,
                 List<PlayerInfo> players, ref int currentPlayerTurn)
         {
+            gameBoard.HidePotentialTiles();
             foreach (PlayerInfo player in players)
             {
                 if (!player.NetworkPlayer && player.PlayerNum == currentPlayerTurn &&

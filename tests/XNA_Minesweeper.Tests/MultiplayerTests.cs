@@ -370,12 +370,21 @@ namespace XNA_Minesweeper.Tests
             GameBoard board = game.Board;
             Assert.Equal(new[] { 3, 3 }, players.Select(p => p.Lives));
 
+            // Both hold B: each sees the tiles around their own cursor, until they let go
+            GamePadHelper pad = game.Game.GamePadHelper;
+            pad.LastGamePadState[0] = pad.LastGamePadState[1] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.B);
+            pad.CurrGamePadState[0] = pad.CurrGamePadState[1] = pad.LastGamePadState[0];
+            game.Step();
+            Assert.True(board.GetTile(one.CursorPos).Highlighted && board.GetTile(two.CursorPos).Highlighted);
+            pad.CurrGamePadState[0] = pad.CurrGamePadState[1] = new GamePadState();
+            game.Step();
+            Assert.DoesNotContain(board.Tiles, t => t.Highlighted);
+
             // Player one on a number in the left half, player two in the right half, A at once
             Vector2 left = Cells(c => c.X < 15 && c.Y > 0 && IsNumber(c)).First();
             Vector2 right = Cells(c => c.X >= 15 && c.Y > 0 && IsNumber(c)).First();
             MoveTo(one, left);
             MoveTo(two, right);
-            GamePadHelper pad = game.Game.GamePadHelper;
             pad.LastGamePadState[0] = pad.LastGamePadState[1] = new GamePadState();
             pad.CurrGamePadState[0] = pad.CurrGamePadState[1] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.A);
             game.Step();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -108,12 +109,18 @@ namespace XNA_Minesweeper.Tests
             {
                 EnterLobby();
 
-                // Nobody plays this mode online: X hosts a public session, which others then find
+                // Nobody plays this mode online: X hosts a public session, which others then find,
+                // each join told to the lobby once
+                int joins = 0;
+                EventHandler<GamerJoinedEventArgs> countJoins = (sender, e) => joins += e.Gamer.IsLocal ? 0 : 1;
+                Net.PlayerJoined += countJoins;
                 game.Press(PlayerIndex.One, Buttons.X);
                 Assert.Equal(Networking.GameStatus.Public, Net.InGame);
                 Assert.True(Net.IsHost);
                 NetworkSession view = Join(Find(friends[0], Networking.PublicStatus.Public));
                 game.Step();
+                Net.PlayerJoined -= countJoins;
+                Assert.Equal(1, joins);
                 Assert.Equal(2, game.Menu.Players.Count);
                 view.Dispose();
                 game.Step();

@@ -12,6 +12,7 @@ namespace XNA_Minesweeper.Menus
 
         public void Update(GameTime gameTime, GameBoard gameBoard, SurvivorGameplay gameplay, List<PlayerInfo> players, ref int currentPlayerTurn)
         {
+            gameBoard.HidePotentialTiles();
             foreach (var v in players)
             {
                 if (!v.NetworkPlayer && v.PlayerNum == currentPlayerTurn && v.InGame)

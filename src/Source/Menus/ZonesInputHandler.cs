@@ -148,7 +148,6 @@ namespace XNA_Minesweeper.Menus {
         }
 
         protected void CheckBButtonPressed(GameTime gameTime, GameBoard gameBoard, PlayerInfo p) {
-            gameBoard.HidePotentialTiles();
             if (game.GamePadHelper.IsPressed(Keys.B, Buttons.B, p.ControllerIndex)) {
                 gameBoard.ShowPotentialTiles(p.CursorPos);
             }
@@ -185,6 +184,7 @@ namespace XNA_Minesweeper.Menus {
         public ZonesInputHandler(Game1 game) : base(game) { }
 
         public void Update(GameTime gameTime, GameBoard gameBoard, List<PlayerInfo> players) {
+            gameBoard.HidePotentialTiles();
             foreach (PlayerInfo p in players) {
                 if (p.NetworkPlayer || !p.InGame || !p.IsAlive) {
                     continue;

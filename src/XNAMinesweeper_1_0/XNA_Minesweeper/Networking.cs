@@ -283,10 +283,12 @@ namespace XNA_Minesweeper
                         var asyncState = (KeyValuePair<GameState, List<SignedInGamer>>)result.AsyncState;
                         StartServer(asyncState.Key, PublicStatus.Public, asyncState.Value);
                     }
+                    else
+                    {
+                        HookSessionEvents();
+                    }
 
-                    HookSessionEvents();
-
-                    if (GameFound != null)
+                    if (networkSession != null && GameFound != null)
                     {
                         GameFound(this, EventArgs.Empty);
                     }

@@ -18,6 +18,7 @@ namespace XNA_Minesweeper.Menus
 
         public void Update(GameTime gameTime, GameBoard gameBoard, List<PlayerInfo> players)
         {
+            gameBoard.HidePotentialTiles();
             foreach (PlayerInfo player in players)
             {
                 if (!player.NetworkPlayer && player.InGame && player.IsAlive)

@@ -43,8 +43,6 @@ namespace XNA_Minesweeper
         public const float fadeTime = 0.5f;
         public bool fadeOut = false;
 
-        private Vector2 potentialTilesCenter;
-
         public delegate void BombFoundDelegate(Vector2 bombPos, int playerNum);
         private BombFoundDelegate bombFoundHandler;
         public event BombFoundDelegate BombFoundEvent
@@ -721,7 +719,6 @@ namespace XNA_Minesweeper
         //Shows a grid of squares around the cursor corriponding to the squares a player could reveal
         public void ShowPotentialTiles(Vector2 cursorPos)
         {
-            potentialTilesCenter = cursorPos;
             int x = (int)cursorPos.X;
             int y = (int)cursorPos.Y;
 
@@ -747,19 +744,10 @@ namespace XNA_Minesweeper
 
         public void HidePotentialTiles()
         {
-            int x = (int)potentialTilesCenter.X;
-            int y = (int)potentialTilesCenter.Y;
-
-            //hides all previously highlighted tiles
-            for (int i = -1; i <= 1; ++i)
+            //hides all previously highlighted tiles, around every player's cursor
+            foreach (Tile tile in m_tiles)
             {
-                for (int j = -1; j <= 1; ++j)
-                {
-                    if (IsValidTileIndex(x + j, y + i) && m_tiles[(y + i) * m_boardWidth + (x + j)].Highlighted)
-                    {
-                        m_tiles[(y + i) * m_boardWidth + (x + j)].Highlighted = false;
-                    }
-                }
+                tile.Highlighted = false;
             }
         }
 
