@@ -42,7 +42,7 @@ namespace XNA_Minesweeper
             minScale = 0.25f;
             maxScale = 0.3f;
 
-            spriteBlendMode = BlendState.Additive;
+            blendState = BlendState.Additive;
         }
 
         public void SetParticleLocation(Vector2 screenPos)
@@ -65,16 +65,16 @@ namespace XNA_Minesweeper
             float acceleration  = Game1.RandomBetween(this.minAcceleration, this.maxAcceleration);
             float lifetime      = Game1.RandomBetween(this.minLifetime, this.maxLifetime);
             float scale         = Game1.RandomBetween(this.minScale, this.maxScale);
-            float rotationspeed = Game1.RandomBetween(this.minRotationSpeed, this.maxRotationSpeed);
+            float rotationSpeed = Game1.RandomBetween(this.minRotationSpeed, this.maxRotationSpeed);
 
-            p.Initialize(where, speed * direction, new Vector2(0.0f, 400.0f), lifetime, scale, rotationspeed);
+            p.Initialize(where, speed * direction, new Vector2(0.0f, 400.0f), lifetime, scale, rotationSpeed);
 
-            int cRand = Game1.Random.Next(16777215);
-            byte cX = (byte)((cRand >> 0) & 0xFF);
-            byte cY = (byte)((cRand >> 8) & 0xFF);
-            byte cZ = (byte)((cRand >> 16) & 0xFF);
+            int randomColor = Game1.Random.Next(16777215);
+            byte red = (byte)((randomColor >> 0) & 0xFF);
+            byte green = (byte)((randomColor >> 8) & 0xFF);
+            byte blue = (byte)((randomColor >> 16) & 0xFF);
 
-            p.Color = new Color(cX, cY, cZ, (byte)128);
+            p.Color = new Color(red, green, blue, (byte)128);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace XNA_Minesweeper
     {
         private enum TexName { Blank, One, Two, Three, Four, Five, Six, Seven, Eight, Flag, Bomb, Bomb_Wrong, Gem, Default,
 		Selection1, Selection2, Selection3, Selection4, Blank_Red, Blank_Blue, Blank_Green, Blank_Yellow }
-        private static List<Texture2D> m_fnameTexDictionary = new List<Texture2D>();
+        private static List<Texture2D> m_tileTextures = new List<Texture2D>();
         public const int m_tileWidth = 24;
         public const int m_tileHeight = 24;
         public const int XResolution = 1280;
@@ -131,28 +131,28 @@ namespace XNA_Minesweeper
         public static void LoadContent()
         {
             Game1 game = Game1.Instance;
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/blank"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/one"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/two"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/three"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/four"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/five"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/six"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/seven"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/eight"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/flag"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/bomb"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/bomb_wrong"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/gem"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/default"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/selection1"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/selection2"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/selection3"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/selection4"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/blank_red"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/blank_blue"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/blank_green"));
-            m_fnameTexDictionary.Add(game.Content.Load<Texture2D>("Textures/Tiles/blank_yellow"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/blank"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/one"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/two"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/three"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/four"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/five"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/six"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/seven"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/eight"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/flag"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/bomb"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/bomb_wrong"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/gem"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/default"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/selection1"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/selection2"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/selection3"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/selection4"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/blank_red"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/blank_blue"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/blank_green"));
+            m_tileTextures.Add(game.Content.Load<Texture2D>("Textures/Tiles/blank_yellow"));
             m_bgTexture = game.Content.Load<Texture2D>("Textures/BGShapes/singlepixel");
             font = game.Content.Load<SpriteFont>("Font");
         }
@@ -255,7 +255,7 @@ namespace XNA_Minesweeper
                         break;
                 }
 
-                Texture2D tex = m_fnameTexDictionary[(int)texName];
+                Texture2D tex = m_tileTextures[(int)texName];
 
                 if (tile.Highlighted)
                 {
@@ -293,7 +293,7 @@ namespace XNA_Minesweeper
                             break;
                     }
 
-                    tex = m_fnameTexDictionary[(int)texName];
+                    tex = m_tileTextures[(int)texName];
 
                     spriteBatch.Draw(tex, new Rectangle((int)(tile.m_pos.X + xTileStart), (int)(tile.m_pos.Y + yTileStart), m_tileWidth, m_tileHeight), currColor);
                 }
@@ -324,7 +324,7 @@ namespace XNA_Minesweeper
                                 break;
                         }
 
-                        Texture2D tex = m_fnameTexDictionary[(int)texName];
+                        Texture2D tex = m_tileTextures[(int)texName];
 
                         var pos = new Vector2(player.CursorPos.X * m_tileWidth, player.CursorPos.Y * m_tileHeight);
 
@@ -393,7 +393,7 @@ namespace XNA_Minesweeper
         /// <summary>
         /// Uses recursion to reveal tiles in a zone around the empty tile the player chose
         /// </summary>
-        public void RevealBlankZone(Queue<Vector2> tiles, int playerNum, ref List<int> revealedIndicies)
+        public void RevealBlankZone(Queue<Vector2> tiles, int playerNum, ref List<int> revealedIndices)
         {
             if(tiles.Count == 0)
             {
@@ -423,7 +423,7 @@ namespace XNA_Minesweeper
                                     ((Menus.ZonesGameplay)m_game.GameManager.CurrentMenu).TileRevealed(playerNum);
                                 }
 
-                                revealedIndicies.Add(((y + i) * m_boardWidth + (x + j)));
+                                revealedIndices.Add(((y + i) * m_boardWidth + (x + j)));
                                 m_revealedTiles++;
                                 if (GameWin)
                                 {
@@ -439,7 +439,7 @@ namespace XNA_Minesweeper
                                 {
                                     m_tiles[(y + i) * m_boardWidth + (x + j)].ClickedByPlayerNum = playerNum;
                                 }
-                                revealedIndicies.Add(((y + i) * m_boardWidth + (x + j)));
+                                revealedIndices.Add(((y + i) * m_boardWidth + (x + j)));
                                 m_revealedTiles++;
 
                                 tiles.Enqueue(new Vector2(x + j, y + i));
@@ -453,7 +453,7 @@ namespace XNA_Minesweeper
                 }
             }
 
-            RevealBlankZone(tiles, playerNum, ref revealedIndicies);
+            RevealBlankZone(tiles, playerNum, ref revealedIndices);
         }
 
         /// <summary>
@@ -656,8 +656,8 @@ namespace XNA_Minesweeper
         public void RevealTile(Vector2 cursorPos, int playerNum)
         {
             var type = m_tiles[(int)cursorPos.Y * m_boardWidth + (int)cursorPos.X].Type;
-            var visableType = m_tiles[(int)cursorPos.Y * m_boardWidth + (int)cursorPos.X].VisibleType;
-            if (type == TileType.TileBlank && visableType == TileType.TileDefault)
+            var visibleType = m_tiles[(int)cursorPos.Y * m_boardWidth + (int)cursorPos.X].VisibleType;
+            if (type == TileType.TileBlank && visibleType == TileType.TileDefault)
             {
                 m_tiles[(int)cursorPos.Y * m_boardWidth + (int)cursorPos.X].VisibleType = m_tiles[(int)cursorPos.Y * m_boardWidth + (int)cursorPos.X].Type;
                 m_tiles[(int)cursorPos.Y * m_boardWidth + (int)cursorPos.X].ClickedByPlayerNum = playerNum;
@@ -672,7 +672,7 @@ namespace XNA_Minesweeper
                 List<int> revealedIndices = new List<int>();
                 RevealBlankZone(tileList, playerNum, ref revealedIndices);
             }
-            else if (IsNumberedTile(type) && visableType == TileType.TileDefault)
+            else if (IsNumberedTile(type) && visibleType == TileType.TileDefault)
             {
                 m_tiles[(int)cursorPos.Y * m_boardWidth + (int)cursorPos.X].VisibleType = m_tiles[(int)cursorPos.Y * m_boardWidth + (int)cursorPos.X].Type;
                 m_tiles[(int)cursorPos.Y * m_boardWidth + (int)cursorPos.X].ClickedByPlayerNum = playerNum;
@@ -710,7 +710,7 @@ namespace XNA_Minesweeper
                 m_bombsClicked++;
             }
             //If the tile clicked on has already been found show which surround tiles are bombs or not!
-            else if (IsNumberedTile(visableType))
+            else if (IsNumberedTile(visibleType))
             {
                 ClearKnownTiles(cursorPos, playerNum);
             }
@@ -849,20 +849,20 @@ namespace XNA_Minesweeper
             get { return m_tiles; }
         }
 
-        public Vector2 GetRandomDefaultTileIndex()
+        public Vector2 GetRandomDefaultTilePosition()
         {
-            List<Vector2> blankTiles = new List<Vector2>();
+            List<Vector2> defaultTilePositions = new List<Vector2>();
             foreach (var tile in m_tiles)
             {
                 if (tile.VisibleType == TileType.TileDefault)
                 {
-                    blankTiles.Add(tile.m_pos);
+                    defaultTilePositions.Add(tile.m_pos);
                 }
             }
 
-            ShuffleList(blankTiles);
+            ShuffleList(defaultTilePositions);
 
-            return blankTiles[0];
+            return defaultTilePositions[0];
         }
     }
 }

@@ -35,7 +35,7 @@ namespace XNA_Minesweeper
             minRotationSpeed = -MathHelper.PiOver4;
             maxRotationSpeed = MathHelper.PiOver4;
 
-            spriteBlendMode = BlendState.Additive;
+            blendState = BlendState.Additive;
         }
     }
 }

@@ -37,7 +37,7 @@ namespace XNA_Minesweeper
             minScale = 0.15f;
             maxScale = 0.3f;
 
-            spriteBlendMode = BlendState.AlphaBlend;
+            blendState = BlendState.AlphaBlend;
         }
     }
 }

@@ -122,8 +122,8 @@ namespace XNA_Minesweeper
             Reset();
             try
             {
-                Game1 global = Game1.Instance;
-                global.GameManager.GoToLobby(GameState.CoOpMenu);
+                Game1 game = Game1.Instance;
+                game.GameManager.GoToLobby(GameState.CoOpMenu);
 
                 List<SignedInGamer> gamers = new List<SignedInGamer>();
                 gamers.Add(e.Gamer);
@@ -131,7 +131,7 @@ namespace XNA_Minesweeper
                 GameState gameState;
                 gameState = (GameState)networkSession.SessionProperties[(int)SessionProperty.GameMode];
                 HookSessionEvents();
-                global.GameManager.InitializeLobby(gameState, e.Gamer.PlayerIndex);
+                game.GameManager.InitializeLobby(gameState, e.Gamer.PlayerIndex);
             }
             catch (NetworkSessionJoinException ex)
             {
@@ -540,13 +540,13 @@ namespace XNA_Minesweeper
                         {
                             var gamerId = packetReader.ReadByte();
                             var cursorPos = packetReader.ReadVector2();
-                            var tileType = packetReader.ReadInt32();
+                            var tileAction = packetReader.ReadInt32();
                             
                             NetworkGamer remoteGamer = networkSession.FindGamerById(gamerId);
                             var playerInfo = remoteGamer.Tag as PlayerInfo;
                             playerInfo.CursorPos = cursorPos;
 
-                            TileActionType actionType = (TileActionType)tileType;
+                            TileActionType actionType = (TileActionType)tileAction;
                             if (actionType == TileActionType.None)
                             {
                                 gameBoard.SetDefault(playerInfo.CursorPos);

@@ -35,7 +35,7 @@ namespace XNA_Minesweeper
         protected float minRotationSpeed;
         protected float maxRotationSpeed;
 
-        protected BlendState spriteBlendMode;
+        protected BlendState blendState;
 
         private Texture2D texture;
         private Vector2 origin;
@@ -120,7 +120,7 @@ namespace XNA_Minesweeper
         /// </summary>
         public void Render(Color color)
         {
-            spriteBatch.Begin(SpriteSortMode.Deferred, spriteBlendMode);
+            spriteBatch.Begin(SpriteSortMode.Deferred, blendState);
 
             foreach (Particle p in particles)
             {

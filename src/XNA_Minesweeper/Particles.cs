@@ -30,7 +30,7 @@ namespace XNA_Minesweeper
             minRotationSpeed = -MathHelper.PiOver4;
             maxRotationSpeed = MathHelper.PiOver4;
 
-            spriteBlendMode = BlendState.Additive;
+            blendState = BlendState.Additive;
         }
     }
 
@@ -61,7 +61,7 @@ namespace XNA_Minesweeper
             minRotationSpeed = -MathHelper.PiOver4;
             maxRotationSpeed = MathHelper.PiOver4;
 
-            spriteBlendMode = BlendState.AlphaBlend;
+            blendState = BlendState.AlphaBlend;
         }
     }
 }

@@ -123,19 +123,19 @@ namespace XNA_Minesweeper.Menus
         {
             base.OnBombFound(bombPos, playerNum);
             bombExplode.Play();
-            int numPlayersAlive = 0;
+            int numPlayersOut = 0;
             foreach (PlayerInfo player in Players)
             {
                 if (player.PlayerNum == playerNum)
                 {
                     player.IsAlive = false;
-                    numPlayersAlive++;
+                    numPlayersOut++;
                 }
                 else if (!player.IsAlive)
-                    numPlayersAlive++;
+                    numPlayersOut++;
             }
 
-            if (numPlayersAlive == Players.Count)
+            if (numPlayersOut == Players.Count)
                 m_gameLost = true;
         }
 

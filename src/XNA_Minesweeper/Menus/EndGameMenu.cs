@@ -110,11 +110,11 @@ namespace XNA_Minesweeper.Menus
                                 
                             }
 
-                            int count = bestScores.IndexOf(timePassed);
-                            if (count != -1)
+                            int newScoreIndex = bestScores.IndexOf(timePassed);
+                            if (newScoreIndex != -1)
                             {
                                 MenuRenderer.WriteTextToDisplay(endGameFrame, 5,
-                                    3 + count, "*");
+                                    3 + newScoreIndex, "*");
                             }
                         }
                     }

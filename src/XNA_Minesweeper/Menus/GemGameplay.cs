@@ -145,7 +145,7 @@ namespace XNA_Minesweeper.Menus
 					// Pass the turn, reveal a random tile
 					m_gameboard.HidePotentialTiles();
 
-                    Vector2 coordinate = m_gameboard.GetRandomDefaultTileIndex();
+                    Vector2 coordinate = m_gameboard.GetRandomDefaultTilePosition();
                     coordinate.X = coordinate.X / 24f;
                     coordinate.Y = coordinate.Y / 24f;
                     m_players[m_currentPlayerTurn].CursorPos = coordinate;

@@ -25,7 +25,7 @@ namespace XNA_Minesweeper.Menus
         private float m_timePassed;
         private bool m_gameLost;
 
-        private int m_tiggeringPlayer;
+        private int m_triggeringPlayer;
 
         private Vector2 timerLoc            = new Vector2(640, 20);
         private Vector2 bombsRemainingLoc   = new Vector2(540, 650);
@@ -57,7 +57,7 @@ namespace XNA_Minesweeper.Menus
             m_game = game;
             m_gameState = gameState;
             m_inputHandler = new SoloInputHandler(m_game);
-            m_tiggeringPlayer = triggeringPlayer;
+            m_triggeringPlayer = triggeringPlayer;
 
             particleExplosion = new ExplosionParticleSystem(game, 1);
             particleExplosionSmoke = new ExplosionSmokeParticleSystem(game, 2);
@@ -203,7 +203,7 @@ namespace XNA_Minesweeper.Menus
                 GameManager.GameStateData.PrevGameState = m_gameState;
                 GameManager.GameStateData.TimePassed = m_timePassed;
                 GameManager.GameStateData.NumBombs = m_gameboard.BombsRemaining;
-                GameManager.GameStateData.TriggeredBy = m_tiggeringPlayer;
+                GameManager.GameStateData.TriggeredBy = m_triggeringPlayer;
                 return false;
             }
 

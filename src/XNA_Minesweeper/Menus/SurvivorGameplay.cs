@@ -103,16 +103,16 @@ namespace XNA_Minesweeper.Menus
 					m_timerBeepDelay = 1000.0f; // reset interval of beeps
 
 					m_gameboard.HidePotentialTiles();
-					Vector2 furthestTilePos = m_gameboard.GetRandomDefaultTileIndex();
+					Vector2 randomTilePos = m_gameboard.GetRandomDefaultTilePosition();
 
-					furthestTilePos.X /= 24;
-					furthestTilePos.Y /= 24;
+					randomTilePos.X /= 24;
+					randomTilePos.Y /= 24;
 					//make sure we reveal this on the server
-					m_players[m_currentPlayerTurn].CursorPos = furthestTilePos;
-					m_players[m_currentPlayerTurn].NonclippedCursorPos = furthestTilePos;
-					m_gameboard.RevealTile(furthestTilePos, m_currentPlayerTurn);
+					m_players[m_currentPlayerTurn].CursorPos = randomTilePos;
+					m_players[m_currentPlayerTurn].NonclippedCursorPos = randomTilePos;
+					m_gameboard.RevealTile(randomTilePos, m_currentPlayerTurn);
 
-					if (m_gameboard.Tiles[(int)furthestTilePos.Y * m_gameboard.Width + (int)furthestTilePos.X].VisibleType == TileType.TileBombWrong)
+					if (m_gameboard.Tiles[(int)randomTilePos.Y * m_gameboard.Width + (int)randomTilePos.X].VisibleType == TileType.TileBombWrong)
 					{
 						Players[m_currentPlayerTurn].Lives--;
 						if (Players[m_currentPlayerTurn].Lives == 0)

@@ -13,16 +13,16 @@ namespace XNA_Minesweeper.Menus
         public void Update(GameTime gameTime, GameBoard gameBoard, SurvivorGameplay gameplay, List<PlayerInfo> players, ref int currentPlayerTurn)
         {
             gameBoard.HidePotentialTiles();
-            foreach (var v in players)
+            foreach (PlayerInfo player in players)
             {
-                if (!v.NetworkPlayer && v.PlayerNum == currentPlayerTurn && v.InGame)
+                if (!player.NetworkPlayer && player.PlayerNum == currentPlayerTurn && player.InGame)
                 {
-                    MoveCursor(gameTime, game, gameBoard, v, null);
-                    CheckBButtonPressed(gameTime, gameBoard, v);
-                    CheckAButtonBattle(gameBoard, v);
-                    if ((v.NetworkGamer == null || v.NetworkGamer.IsHost))
+                    MoveCursor(gameTime, game, gameBoard, player, null);
+                    CheckBButtonPressed(gameTime, gameBoard, player);
+                    CheckAButtonBattle(gameBoard, player);
+                    if ((player.NetworkGamer == null || player.NetworkGamer.IsHost))
                     {
-                        if (CheckPlayerPressedA(v, gameBoard, gameplay, players))
+                        if (CheckPlayerPressedA(player, gameBoard, gameplay, players))
                         {
                             return;
                         }

@@ -113,8 +113,8 @@ namespace XNA_Minesweeper.Menus {
                 p.LocalCursorPos.Y = (int)p.NonclippedCursorPos.Y;
 
                 if (players != null) {
-                    foreach (PlayerInfo tempP in players) {
-                        if (tempP != p && p.LocalCursorPos == tempP.CursorPos && tempP.IsAlive) {
+                    foreach (PlayerInfo otherPlayer in players) {
+                        if (otherPlayer != p && p.LocalCursorPos == otherPlayer.CursorPos && otherPlayer.IsAlive) {
                             p.LocalCursorPos = prevCursor;
                             p.NonclippedCursorPos = prevNcCursor;
                             break;
