@@ -60,7 +60,7 @@ namespace XNA_Minesweeper
             // do things by specific frames
 
             // if we are at the first frame and we are not at full transparency yet, increase by the max over 1.8 seconds. never go into greater than 128
-            if (currentFrame == 0 && currentAlpha < 128)
+            if (currentFrame == 0 && currentAlpha < maxAlpha)
             {
                 currentAlpha += (int)(maxAlpha * timeDiff / 1.8f); 
                 if (currentAlpha >= (int)maxAlpha)

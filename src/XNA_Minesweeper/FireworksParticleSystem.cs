@@ -70,7 +70,7 @@ namespace XNA_Minesweeper
             p.Initialize(where, speed * direction, new Vector2(0.0f, 400.0f), lifetime, scale, rotationSpeed);
 
             int randomColor = Game1.Random.Next(16777215);
-            byte red = (byte)((randomColor >> 0) & 0xFF);
+            byte red = (byte)(randomColor & 0xFF);
             byte green = (byte)((randomColor >> 8) & 0xFF);
             byte blue = (byte)((randomColor >> 16) & 0xFF);
 

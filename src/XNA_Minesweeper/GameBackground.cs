@@ -107,7 +107,7 @@ namespace XNA_Minesweeper
             spriteBatch.Begin();
 
             // draw the background
-            spriteBatch.Draw(background, new Rectangle(0, 0, 1280, 720), Color.White);
+            spriteBatch.Draw(background, new Rectangle(0, 0, GameBoard.XResolution, GameBoard.YResolution), Color.White);
 
             // draw the necessary bombs
             for (int i = 0; i < maxBombs; i++)
@@ -115,9 +115,9 @@ namespace XNA_Minesweeper
                 if (!bombList[i].dead)
                 {
                     spriteBatch.Draw(spikyBomb,
-                                     new Vector2(bombList[i].position.X, bombList[i].position.Y),
+                                     bombList[i].position,
                                      null,
-                                     new Color((byte)maxShapes, (byte)maxShapes, (byte)maxShapes, (byte)bombList[i].currentAlpha),
+                                     new Color((byte)20, (byte)20, (byte)20, (byte)bombList[i].currentAlpha),
                                      bombList[i].rotationAngle,
                                      new Vector2(256f, 256f),
                                      new Vector2(bombList[i].size / 1024f, bombList[i].size / 1024f),
@@ -132,9 +132,9 @@ namespace XNA_Minesweeper
                 if (!shapeList[i].dead)
                 {
                     spriteBatch.Draw(bgShapes[shapeList[i].patternIndex],
-                                     new Vector2(shapeList[i].position.X, shapeList[i].position.Y),
+                                     shapeList[i].position,
                                      null,
-                                     new Color((byte)maxShapes, (byte)maxShapes, (byte)maxShapes, (byte)shapeList[i].currentAlpha),
+                                     new Color((byte)20, (byte)20, (byte)20, (byte)shapeList[i].currentAlpha),
                                      0,
                                      new Vector2(128f, 128f),
                                      new Vector2(shapeList[i].currentSize / 256f, shapeList[i].currentSize / 256f),
@@ -160,8 +160,8 @@ namespace XNA_Minesweeper
                     if (bombList[i].dead)
                     {
                         // get a random starting position
-                        float x = (float)(rand.NextDouble() * 1280);
-                        float y = (float)(rand.NextDouble() * 720);
+                        float x = (float)(rand.NextDouble() * GameBoard.XResolution);
+                        float y = (float)(rand.NextDouble() * GameBoard.YResolution);
 
                         // get a random direction
                         float dx = (float)rand.NextDouble();
@@ -190,8 +190,8 @@ namespace XNA_Minesweeper
                 {
                     if (shapeList[i].dead)
                     {
-                        float x = (float)(rand.NextDouble() * 1280);                        // random starting x
-                        float y = (float)(rand.NextDouble() * 720);                         // random staring y
+                        float x = (float)(rand.NextDouble() * GameBoard.XResolution);       // random starting x
+                        float y = (float)(rand.NextDouble() * GameBoard.YResolution);       // random staring y
                         float dx = (float)(rand.NextDouble() - .5);                         // random velocity dx. can be positive or negative
                         float dy = (float)(rand.NextDouble() - .5);                         // random velocity dy. can be positive or negative
                         shapeList[i].Set(rand.Next(bgShapes.Count),                         // get a random pattern image and reset the shape
@@ -199,7 +199,7 @@ namespace XNA_Minesweeper
                                          new Vector2(dx, dy),
                                          rand.Next(50, 150),
                                          rand.Next(50, 200));
-                        timeToNextAddShape = (float)(rand.NextDouble() * 3);                    // get a random time to the next shape
+                        timeToNextAddShape = (float)(rand.NextDouble() * maxAddTime);           // get a random time to the next shape
                         shapeTimeCounter = 0;                                               // reset the counter
                         break;                                                              // dont want any more animation. 
                     }

@@ -171,8 +171,8 @@ namespace XNA_Minesweeper
 
         public void Draw(SpriteBatch spriteBatch)
         {
-            float xTileStart = (1280 - m_boardWidth * m_tileWidth) / 2;
-            float yTileStart = (720 - m_boardHeight * m_tileHeight) / 2;
+            float xTileStart = (XResolution - m_boardWidth * m_tileWidth) / 2;
+            float yTileStart = (YResolution - m_boardHeight * m_tileHeight) / 2;
 
             float alpha = 0;
 
@@ -273,7 +273,7 @@ namespace XNA_Minesweeper
                 spriteBatch.Draw(tex, new Rectangle((int)(tile.m_pos.X + xTileStart), (int)(tile.m_pos.Y + yTileStart), m_tileWidth, m_tileHeight), currColor);
                 
                 //add a square on top of tiles uncovered in zones mode to show which tiles belong to who's team
-                if (m_game.GameManager.CurrentGameState == GameState.Zones && (int)tile.VisibleType >= 0 && (int)tile.VisibleType <= 8)
+                if (m_game.GameManager.CurrentGameState == GameState.Zones && tile.VisibleType >= TileType.TileBlank && tile.VisibleType <= TileType.TileEight)
                 {
                     texName = TexName.Blank;
 
@@ -423,7 +423,7 @@ namespace XNA_Minesweeper
                                     ((Menus.ZonesGameplay)m_game.GameManager.CurrentMenu).TileRevealed(playerNum);
                                 }
 
-                                revealedIndices.Add(((y + i) * m_boardWidth + (x + j)));
+                                revealedIndices.Add((y + i) * m_boardWidth + (x + j));
                                 m_revealedTiles++;
                                 if (GameWin)
                                 {
@@ -439,7 +439,7 @@ namespace XNA_Minesweeper
                                 {
                                     m_tiles[(y + i) * m_boardWidth + (x + j)].ClickedByPlayerNum = playerNum;
                                 }
-                                revealedIndices.Add(((y + i) * m_boardWidth + (x + j)));
+                                revealedIndices.Add((y + i) * m_boardWidth + (x + j));
                                 m_revealedTiles++;
 
                                 tiles.Enqueue(new Vector2(x + j, y + i));
@@ -550,7 +550,7 @@ namespace XNA_Minesweeper
 
                             if (bombFoundHandler != null)
                             {
-                                bombFoundHandler((new Vector2(indices[i] % m_boardWidth, indices[i] / m_boardWidth)), playerNum);
+                                bombFoundHandler(new Vector2(indices[i] % m_boardWidth, indices[i] / m_boardWidth), playerNum);
                             }
 
                             m_bombsClicked++;
@@ -704,7 +704,7 @@ namespace XNA_Minesweeper
                 //Call the methods subscribed to the Bomb Found Event to show whose player cursor corrisponds to which position in the gameboard!
                 if(bombFoundHandler != null)
                 {
-                    bombFoundHandler(new Vector2(cursorPos.X, cursorPos.Y), playerNum);
+                    bombFoundHandler(cursorPos, playerNum);
                 }
 
                 m_bombsClicked++;

@@ -150,7 +150,7 @@ namespace XNA_Minesweeper
         {
             currentMenu.Render();
 
-            if ((currentMenu is StartMenu && !(((StartMenu)currentMenu).IsAtLogoScreen))
+            if ((currentMenu is StartMenu && !((StartMenu)currentMenu).IsAtLogoScreen)
                 || currentMenu is MainMenu || currentMenu is SoloMenu || currentMenu is MultiMenu
                 || currentMenu is TutorialMenu || currentMenu is CreditsMenu)
             {
@@ -163,7 +163,7 @@ namespace XNA_Minesweeper
                 graphics.GraphicsDevice.Textures[1] = gameLogo1;
 
                 gameManagerBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive, null, null, null, titleEffect);
-                    gameManagerBatch.Draw(gameLogo, new Vector2(130, 0), new Color(1f, 1f, 1f, 1f));
+                    gameManagerBatch.Draw(gameLogo, new Vector2(130, 0), Color.White);
                 gameManagerBatch.End();
             }
         }
@@ -353,7 +353,7 @@ namespace XNA_Minesweeper
         {
             position += timeDiff * direction * speed;
             
-            life += (timeDiff);
+            life += timeDiff;
             if (life > lifetime)
             {
                 dead = true;
@@ -368,7 +368,7 @@ namespace XNA_Minesweeper
             }
 
             else if (life > 4)
-                currentAlpha = (byte) ((6 - life) * maxAlpha / 2);
+                currentAlpha = (byte) ((lifetime - life) * maxAlpha / 2);
 
             currentSize = (life / lifetime) * (finalSize - initialSize) + initialSize;
         }

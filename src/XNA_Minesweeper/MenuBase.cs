@@ -272,7 +272,7 @@ namespace XNA_Minesweeper
                     }
                 }
 
-                return - 1;
+                return -1;
             }
 
             protected bool IsTriggered(Keys key, Buttons button)
@@ -379,8 +379,7 @@ namespace XNA_Minesweeper
 
             protected int GetBackTriggered(PlayerIndex playerIndex)
             {
-                int val = GetButtonTriggered(Buttons.B, playerIndex);
-                return val;
+                return GetButtonTriggered(Buttons.B, playerIndex);
             }
 
             protected bool IsStartTriggered()
@@ -419,8 +418,7 @@ namespace XNA_Minesweeper
                     return 0;
                 }
 
-                int val = GetButtonTriggered(Buttons.Start);
-                return val;
+                return GetButtonTriggered(Buttons.Start);
             }
 
             protected bool IsLeftTriggered()
@@ -508,7 +506,7 @@ namespace XNA_Minesweeper
                 // Fade crap
                 if (currentTimer < fadeTime)
                 {
-                    currentTimer += (float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000;
+                    currentTimer += elapsedTime;
                     if (currentTimer > fadeTime)
                     {
                         currentTimer = fadeTime;
@@ -730,7 +728,7 @@ namespace XNA_Minesweeper
 
             protected void DrawTimer(GameBoard gameboard, float timePassed)
             {
-                int top_hud_y = (720 - (gameboard.Height * 24)) / 2 + (gameboard.Height * 24);
+                int top_hud_y = (GameBoard.YResolution - (gameboard.Height * PixelsPerTile)) / 2 + (gameboard.Height * PixelsPerTile);
 
                 int time = (int)timePassed;
                 if (time != lastTimePassed)

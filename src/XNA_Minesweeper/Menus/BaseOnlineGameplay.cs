@@ -89,10 +89,9 @@ namespace XNA_Minesweeper.Menus
 
         protected void StartLocalGame()
         {
-            System.Random rand = new Random();
-            int temp = rand.Next();
+            Random rand = new Random();
 
-            InitializeGameBoard(temp);
+            InitializeGameBoard(rand.Next());
         }
 
         protected void StartOnlineGame()
@@ -212,16 +211,16 @@ namespace XNA_Minesweeper.Menus
         protected void ShowFireworksOnGameWin()
         {
             // get pixel offset
-            int iFramePixelOffsetX = (1280 -
-                m_gameboard.Width * 24) / 2;
-            int iFramePixelOffsetY = (720 -
-                m_gameboard.Height * 24) / 2;
+            int iFramePixelOffsetX = (GameBoard.XResolution -
+                m_gameboard.Width * PixelsPerTile) / 2;
+            int iFramePixelOffsetY = (GameBoard.YResolution -
+                m_gameboard.Height * PixelsPerTile) / 2;
 
             Vector2 fireworksPos = new Vector2(
-                    (int)(m_gameboard.GameWonPosition.X * 24 +
-                        iFramePixelOffsetX) + 12,
-                    (int)(m_gameboard.GameWonPosition.Y * 24 +
-                        iFramePixelOffsetY) + 12);
+                    (int)(m_gameboard.GameWonPosition.X * PixelsPerTile +
+                        iFramePixelOffsetX) + (PixelsPerTile / 2),
+                    (int)(m_gameboard.GameWonPosition.Y * PixelsPerTile +
+                        iFramePixelOffsetY) + (PixelsPerTile / 2));
 
             fireworksParticles.SetParticleLocation(fireworksPos);
             showingFireworks = true;
@@ -235,18 +234,18 @@ namespace XNA_Minesweeper.Menus
 
         protected virtual void OnBombFound(Vector2 bombPos, int playerNum)
         {
-            int iFramePixelOffsetX = (1280 -
-                m_gameboard.Width * 24) / 2;
-            int iFramePixelOffsetY = (720 -
-                m_gameboard.Height * 24) /
+            int iFramePixelOffsetX = (GameBoard.XResolution -
+                m_gameboard.Width * PixelsPerTile) / 2;
+            int iFramePixelOffsetY = (GameBoard.YResolution -
+                m_gameboard.Height * PixelsPerTile) /
                 2;
 
             // create explosion
             Vector2 explosionPos = new Vector2(
-                (int)(bombPos.X * 24 +
-                    iFramePixelOffsetX) + 12,
-                (int)(bombPos.Y * 24 +
-                    iFramePixelOffsetY) + 12);
+                (int)(bombPos.X * PixelsPerTile +
+                    iFramePixelOffsetX) + (PixelsPerTile / 2),
+                (int)(bombPos.Y * PixelsPerTile +
+                    iFramePixelOffsetY) + (PixelsPerTile / 2));
 
             particleExplosion.AddParticles(explosionPos);
             particleExplosionSmoke.AddParticles(explosionPos);

@@ -46,7 +46,7 @@ namespace XNA_Minesweeper.Menus
 
         public override bool Update(GameTime gameTime)
         {
-            if (base.Update(gameTime) == false)
+            if (!base.Update(gameTime))
                 return false;
 
             if (!fadingOut && !waitingToFade)

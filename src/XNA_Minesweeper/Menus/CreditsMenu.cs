@@ -30,10 +30,10 @@ namespace XNA_Minesweeper.Menus
 
         public override void Render()
         {
-            MenuBase.spriteBatch.Begin();
-            MenuBase.spriteBatch.DrawString(MenuBase.menuFont, "Credits Here!", new Vector2(300, 200), Color.Red);
+            spriteBatch.Begin();
+            spriteBatch.DrawString(menuFont, "Credits Here!", new Vector2(300, 200), Color.Red);
             RenderPressXToBuy();
-            MenuBase.spriteBatch.End();
+            spriteBatch.End();
 
             base.Render();
         }

@@ -146,8 +146,8 @@ namespace XNA_Minesweeper.Menus
 					m_gameboard.HidePotentialTiles();
 
                     Vector2 coordinate = m_gameboard.GetRandomDefaultTilePosition();
-                    coordinate.X = coordinate.X / 24f;
-                    coordinate.Y = coordinate.Y / 24f;
+                    coordinate.X = coordinate.X / PixelsPerTile;
+                    coordinate.Y = coordinate.Y / PixelsPerTile;
                     m_players[m_currentPlayerTurn].CursorPos = coordinate;
                     m_players[m_currentPlayerTurn].NonclippedCursorPos = coordinate;
 					m_gameboard.RevealTile(coordinate, m_currentPlayerTurn);
@@ -166,11 +166,11 @@ namespace XNA_Minesweeper.Menus
 				{
 					if (p.GemAnimation != null)
 					{
-						Vector2 destination = new Vector2(MenuBase.playerIndexLeft[p.PlayerNum] + 48f, MenuBase.viewportTop + 22f);
+						Vector2 destination = new Vector2(playerIndexLeft[p.PlayerNum] + 48f, viewportTop + 22f);
 						Vector2 gempos = p.GemAnimation.Value;
 						if ((destination - gempos).Length() < 10f)
 						{
-							MenuBase.gemSmallSound.Play();
+							gemSmallSound.Play();
 							p.GemAnimation = null;
 							particleGem.AddParticles(destination + new Vector2(22f, 22f));
 						}
@@ -203,7 +203,7 @@ namespace XNA_Minesweeper.Menus
 					fadingOut = true;
 				}
 			}
-			if (fadingOut && currentTimer >= 1f)
+			if (fadingOut && currentTimer >= MaxTimeForFade)
 			{
 				GameManager.GameStateData.GameState = GameState.GemEnd;
 				return false;
@@ -213,10 +213,10 @@ namespace XNA_Minesweeper.Menus
 
 		public override void Render()
 		{
-			MenuBase.spriteBatch.Begin();
+			spriteBatch.Begin();
 			DrawGameBoard();
 			DrawHUD(true);
-			MenuBase.spriteBatch.End();
+			spriteBatch.End();
 
 			particleGemSmoke.Render(Color.Pink);
 			particleGem.Render(Color.White);
@@ -231,14 +231,14 @@ namespace XNA_Minesweeper.Menus
 		{
 			if (m_gameboard != null)
 			{
-				m_gameboard.Draw(MenuBase.spriteBatch);
-				float xGridDiff = (1280 - (m_gameboard.Width * 24))/2;
-				float yGridDiff = (720 - (m_gameboard.Height * 24))/2;
-				Vector2 drawPosition = new Vector2(Players[m_currentPlayerTurn].CursorPos.X * 24, Players[m_currentPlayerTurn].CursorPos.Y * 24);
+				m_gameboard.Draw(spriteBatch);
+				float xGridDiff = (GameBoard.XResolution - (m_gameboard.Width * PixelsPerTile))/2;
+				float yGridDiff = (GameBoard.YResolution - (m_gameboard.Height * PixelsPerTile))/2;
+				Vector2 drawPosition = new Vector2(Players[m_currentPlayerTurn].CursorPos.X * PixelsPerTile, Players[m_currentPlayerTurn].CursorPos.Y * PixelsPerTile);
 				if (m_gameboard.fadeOut)
-					MenuBase.spriteBatch.Draw(m_playerCursors[m_currentPlayerTurn], new Rectangle((int)(drawPosition.X + xGridDiff), (int)(drawPosition.Y + yGridDiff), 24, 24), new Color(1f, 1f, 1f, 1 - (m_gameboard.currentTimer/0.5f)));
+					spriteBatch.Draw(m_playerCursors[m_currentPlayerTurn], new Rectangle((int)(drawPosition.X + xGridDiff), (int)(drawPosition.Y + yGridDiff), PixelsPerTile, PixelsPerTile), new Color(1f, 1f, 1f, 1 - (m_gameboard.currentTimer/GameBoard.fadeTime)));
 				else
-					MenuBase.spriteBatch.Draw(m_playerCursors[m_currentPlayerTurn], new Rectangle((int)(drawPosition.X + xGridDiff), (int)(drawPosition.Y + yGridDiff), 24, 24), new Color(1f, 1f, 1f, m_gameboard.currentTimer/0.5f));
+					spriteBatch.Draw(m_playerCursors[m_currentPlayerTurn], new Rectangle((int)(drawPosition.X + xGridDiff), (int)(drawPosition.Y + yGridDiff), PixelsPerTile, PixelsPerTile), new Color(1f, 1f, 1f, m_gameboard.currentTimer/GameBoard.fadeTime));
 			}
 		}
 
@@ -250,12 +250,12 @@ namespace XNA_Minesweeper.Menus
 		/// <param name='playerNum'></param>
 		protected override void OnBombFound(Vector2 bombPos, int playerNum)
 		{
-			float xGridDiff = (1280 - (m_gameboard.Width * 24))/2;
-			float yGridDiff = (720 - (m_gameboard.Height * 24))/2;
-			Vector2 drawPosition = new Vector2((float)((int)(bombPos.X * 24 + xGridDiff) + 12), (float)((int)(bombPos.Y * 24 + yGridDiff) + 12));
+			float xGridDiff = (GameBoard.XResolution - (m_gameboard.Width * PixelsPerTile))/2;
+			float yGridDiff = (GameBoard.YResolution - (m_gameboard.Height * PixelsPerTile))/2;
+			Vector2 drawPosition = new Vector2((int)(bombPos.X * PixelsPerTile + xGridDiff) + (PixelsPerTile / 2), (int)(bombPos.Y * PixelsPerTile + yGridDiff) + (PixelsPerTile / 2));
 			particleGem.AddParticles(drawPosition);
 			particleGemSmoke.AddParticles(drawPosition);
-			MenuBase.gemSound.Play();
+			gemSound.Play();
 		}
 
 		/// <summary>
@@ -266,9 +266,9 @@ namespace XNA_Minesweeper.Menus
 			int lastTurn = m_currentPlayerTurn;
 			do
 			{
-				m_currentPlayerTurn = ++m_currentPlayerTurn % m_players.Count();
+				m_currentPlayerTurn = (m_currentPlayerTurn + 1) % m_players.Count;
 			}
-			while (m_players[m_currentPlayerTurn].IsAlive == false);
+			while (!m_players[m_currentPlayerTurn].IsAlive);
 
 			m_players[m_currentPlayerTurn].CursorPos = m_players[lastTurn].CursorPos;
 			m_players[m_currentPlayerTurn].NonclippedCursorPos = m_players[lastTurn].CursorPos;

@@ -44,11 +44,11 @@ namespace XNA_Minesweeper.Menus
                 {
                     player.Score++;
                     player.IsScoreDirty = true;
-                    int iFramePixelOffsetX = (1280 - gameBoard.Width * 24) / 2;
-                    int iFramePixelOffsetY = (720 - gameBoard.Height * 24) / 2;
-                    player.GemAnimation = new Vector2(player.CursorPos.X * 24 + 
+                    int iFramePixelOffsetX = (GameBoard.XResolution - gameBoard.Width * GameBoard.m_tileWidth) / 2;
+                    int iFramePixelOffsetY = (GameBoard.YResolution - gameBoard.Height * GameBoard.m_tileHeight) / 2;
+                    player.GemAnimation = new Vector2(player.CursorPos.X * GameBoard.m_tileWidth + 
                         iFramePixelOffsetX - 10, 
-                        player.CursorPos.Y * 24 + iFramePixelOffsetY - 
+                        player.CursorPos.Y * GameBoard.m_tileHeight + iFramePixelOffsetY - 
                         10);
                     
                     // gemplay won't advance to next player, because we didn't find a bomb,

@@ -881,7 +881,7 @@ namespace XNA_Minesweeper.Menus
             }
 
             if (gameFullTimeout > 0)
-                spriteBatch.Draw(texGameFull, new Vector2(475, 525), new Color(1f, 1f, 1f, 1f));
+                spriteBatch.Draw(texGameFull, new Vector2(475, 525), Color.White);
 
             RenderPressXToBuy();
 

@@ -448,7 +448,7 @@ namespace XNA_Minesweeper.Menus
                                         numY * 24 + drawOffsetY,
                                         24,
                                         24),
-                               new Color(1.0f, 1.0f, 1.0f, 1.0f));
+                               Color.White);
                     }
                     color = new Color(1.0f, 1.0f, 1.0f, (float)(1 + Math.Sin(selectionTimer)) / 2);
                     if (tileDisplay[numY, numX] == selectedTile)

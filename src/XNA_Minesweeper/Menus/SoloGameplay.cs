@@ -74,7 +74,7 @@ namespace XNA_Minesweeper.Menus
             }
 
             Random random = new Random();
-            Int32 seed = random.Next();
+            int seed = random.Next();
 
             switch (gameState)
 			{
@@ -197,7 +197,7 @@ namespace XNA_Minesweeper.Menus
                 }
             }
 
-            if (fadingOut && this.currentTimer >= MaxTimeForFade)
+            if (fadingOut && currentTimer >= MaxTimeForFade)
             {
                 GameManager.GameStateData.GameState = GameState.SoloEnd;
                 GameManager.GameStateData.PrevGameState = m_gameState;

@@ -105,8 +105,8 @@ namespace XNA_Minesweeper.Menus
 					m_gameboard.HidePotentialTiles();
 					Vector2 randomTilePos = m_gameboard.GetRandomDefaultTilePosition();
 
-					randomTilePos.X /= 24;
-					randomTilePos.Y /= 24;
+					randomTilePos.X /= PixelsPerTile;
+					randomTilePos.Y /= PixelsPerTile;
 					//make sure we reveal this on the server
 					m_players[m_currentPlayerTurn].CursorPos = randomTilePos;
 					m_players[m_currentPlayerTurn].NonclippedCursorPos = randomTilePos;
@@ -155,7 +155,7 @@ namespace XNA_Minesweeper.Menus
 				}
 			}
 
-			if (fadingOut && this.currentTimer >= MaxTimeForFade)
+			if (fadingOut && currentTimer >= MaxTimeForFade)
 			{
 				GameManager.GameStateData.GameState = GameState.SurvivorEnd;
 				return false;
@@ -185,18 +185,18 @@ namespace XNA_Minesweeper.Menus
 
 				int boardXOffset = (GameBoard.XResolution - m_gameboard.Width * PixelsPerTile) / 2;
 				int boardYOffset = (GameBoard.YResolution - m_gameboard.Height * PixelsPerTile) / 2;
-				Vector2 screenPosition = new Vector2(Players[m_currentPlayerTurn].CursorPos.X * 24, Players[m_currentPlayerTurn].CursorPos.Y * 24);
+				Vector2 screenPosition = new Vector2(Players[m_currentPlayerTurn].CursorPos.X * PixelsPerTile, Players[m_currentPlayerTurn].CursorPos.Y * PixelsPerTile);
 
 
 				if (m_gameboard.fadeOut)
 				{
 					spriteBatch.Draw(m_playerCursors[m_currentPlayerTurn], new Rectangle((int)(screenPosition.X + boardXOffset), 
-						(int)(screenPosition.Y + boardYOffset), 24, 24), 
-						new Color(1, 1, 1, 1.0f - m_gameboard.currentTimer / 0.5f));
+						(int)(screenPosition.Y + boardYOffset), PixelsPerTile, PixelsPerTile), 
+						new Color(1, 1, 1, 1.0f - m_gameboard.currentTimer / GameBoard.fadeTime));
 				}
 				else
 				{
-					spriteBatch.Draw(m_playerCursors[m_currentPlayerTurn], new Rectangle((int)(screenPosition.X + boardXOffset), (int)(screenPosition.Y + boardYOffset), 24, 24), new Color(1, 1, 1, m_gameboard.currentTimer / 0.5f));
+					spriteBatch.Draw(m_playerCursors[m_currentPlayerTurn], new Rectangle((int)(screenPosition.X + boardXOffset), (int)(screenPosition.Y + boardYOffset), PixelsPerTile, PixelsPerTile), new Color(1, 1, 1, m_gameboard.currentTimer / GameBoard.fadeTime));
 				}
 
 			}

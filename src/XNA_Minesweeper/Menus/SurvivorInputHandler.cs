@@ -20,7 +20,7 @@ namespace XNA_Minesweeper.Menus
                     MoveCursor(gameTime, game, gameBoard, player, null);
                     CheckBButtonPressed(gameTime, gameBoard, player);
                     CheckAButtonBattle(gameBoard, player);
-                    if ((player.NetworkGamer == null || player.NetworkGamer.IsHost))
+                    if (player.NetworkGamer == null || player.NetworkGamer.IsHost)
                     {
                         if (CheckPlayerPressedA(player, gameBoard, gameplay, players))
                         {

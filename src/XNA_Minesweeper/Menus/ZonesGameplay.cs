@@ -91,7 +91,7 @@ namespace XNA_Minesweeper.Menus
 
             if (!fadingOut && waitingToFade)
             {
-                endGameWaitTime -= (float)(gameTime.ElapsedGameTime.TotalSeconds);
+                endGameWaitTime -= (float)gameTime.ElapsedGameTime.TotalSeconds;
                 if (endGameWaitTime < 0)
                 {
                     // start fade-out after playing animation for 2 seconds

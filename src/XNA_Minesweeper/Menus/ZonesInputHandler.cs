@@ -95,16 +95,16 @@ namespace XNA_Minesweeper.Menus {
                      game.GamePadHelper.IsPressed(Keys.Left, Buttons.DPadLeft, p.ControllerIndex) ||
                      game.GamePadHelper.IsPressed(Keys.Right, Buttons.DPadRight, p.ControllerIndex)) {
                 if (game.GamePadHelper.currKeyboardState.IsKeyDown(Keys.Right)) {
-                    p.NonclippedCursorPos.X = Math.Min(p.NonclippedCursorPos.X += 0.3f, gameBoard.Width - 1);
+                    p.NonclippedCursorPos.X = Math.Min(p.NonclippedCursorPos.X + 0.3f, gameBoard.Width - 1);
                 }
                 else if (game.GamePadHelper.currKeyboardState.IsKeyDown(Keys.Left)) {
-                    p.NonclippedCursorPos.X = Math.Max(p.NonclippedCursorPos.X -= 0.3f, 0);
+                    p.NonclippedCursorPos.X = Math.Max(p.NonclippedCursorPos.X - 0.3f, 0);
                 }
                 if (game.GamePadHelper.currKeyboardState.IsKeyDown(Keys.Up)) {
-                    p.NonclippedCursorPos.Y = Math.Max(p.NonclippedCursorPos.Y -= 0.3f, 0);
+                    p.NonclippedCursorPos.Y = Math.Max(p.NonclippedCursorPos.Y - 0.3f, 0);
                 }
                 else if (game.GamePadHelper.currKeyboardState.IsKeyDown(Keys.Down)) {
-                    p.NonclippedCursorPos.Y = Math.Min(p.NonclippedCursorPos.Y += 0.3f, gameBoard.Height - 1);
+                    p.NonclippedCursorPos.Y = Math.Min(p.NonclippedCursorPos.Y + 0.3f, gameBoard.Height - 1);
                 }
                 moved = true;
             }
@@ -192,7 +192,7 @@ namespace XNA_Minesweeper.Menus {
                 MoveCursor(gameTime, game, gameBoard, p, players);
                 CheckBButtonPressed(gameTime, gameBoard, p);
                 CheckAButton(gameBoard, p);
-                if (p.PressedA == false) {
+                if (!p.PressedA) {
                     CheckXButton(gameBoard, p);
                 }
             }
