@@ -11,7 +11,7 @@ using Mode = XNA_Minesweeper.Menus.MultiMenu.MultiMenuSelection;
 
 namespace XNA_Minesweeper.Tests
 {
-    // Local multiplayer (jobs 6-11): the multiplayer menu, the lobby and the four modes, played
+    // Local multiplayer: the multiplayer menu, the lobby and the four modes, played
     // by two controllers through the game's own menus, input handlers and end screens.
     [Collection("Game")]
     public class MultiplayerTests

@@ -12,7 +12,7 @@ using Message = XNA_Minesweeper.Networking.NetworkMessage;
 
 namespace XNA_Minesweeper.Tests
 {
-    // Online play (job 12) and the trial (job 13). The game's own Networking is one machine; the
+    // Online play and the trial. The game's own Networking is one machine; the
     // test plays the other machine with a NetworkSession view of its own in the same process,
     // speaking Networking's packet formats.
     [Collection("Game")]
