@@ -539,6 +539,7 @@ namespace XNA_Minesweeper
                         {
                             m_tiles[indices[i]].VisibleType = TileType.TileBombWrong;
                             m_tiles[indices[i]].ClickedByPlayerNum = playerNum;
+                            m_numFlags++;
 
                             foreach (var player in m_players)
                             {

@@ -115,13 +115,13 @@ namespace XNA_Minesweeper
                 currentState = GameStateData.GameState;
 
                 // Music
-                if (prevState >= GameState.CoOpEnd && prevState <= GameState.Zones &&
-                    currentState >= GameState.MainMenu && currentState <= GameState.CreditsMenu)
+                if (prevState >= GameState.SoloEnd && prevState <= GameState.Zones &&
+                    currentState >= GameState.CreditsMenu && currentState <= GameState.ZonesMenu)
                     MediaPlayer.Play(bgMenuMusic);
-                else if ((prevState < GameState.CoOpEnd || prevState > GameState.SoloEnd) &&
+                else if ((prevState < GameState.SoloEnd || prevState > GameState.ZonesEnd) &&
                     currentState >= GameState.SoloEasy && currentState <= GameState.SoloHard)
                     MediaPlayer.Play(bgGameMusic1);
-                else if ((prevState < GameState.CoOpEnd || prevState > GameState.SoloEnd) &&
+                else if ((prevState < GameState.SoloEnd || prevState > GameState.ZonesEnd) &&
                     currentState >= GameState.CoOp && currentState <= GameState.Zones)
                     MediaPlayer.Play(bgGameMusic2);      
                     

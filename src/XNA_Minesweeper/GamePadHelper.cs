@@ -97,7 +97,7 @@ namespace XNA_Minesweeper
 
 		public bool IsButtonPressed(PlayerIndex playerIndex, Buttons button)
 		{
-			if (m_waitTillNextA[(int) playerIndex] > 0)
+			if (button == Buttons.A && m_waitTillNextA[(int) playerIndex] > 0)
 				return false;
 
 			return m_currGamePadState[(int) playerIndex].IsButtonDown(button);
@@ -110,7 +110,7 @@ namespace XNA_Minesweeper
 
 		public bool IsButtonReleased(PlayerIndex playerIndex, Buttons button)
 		{
-			if (m_waitTillNextA[(int) playerIndex] > 0)
+			if (button == Buttons.A && m_waitTillNextA[(int) playerIndex] > 0)
 				return false;
 
 			return m_lastGamePadState[(int) playerIndex].IsButtonDown(button) && m_currGamePadState[(int) playerIndex].IsButtonUp(button);

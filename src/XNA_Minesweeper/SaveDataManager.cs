@@ -37,7 +37,7 @@ namespace XNA_Minesweeper
                     if (storageDevice != null)
                     {
                         // Open a storage container.
-                        StorageContainer container = storageDevice.OpenContainer("XNAMinesweeper");
+                        using StorageContainer container = storageDevice.OpenContainer("XNAMinesweeper");
 
 
                         // Get the path of the save game.
@@ -47,7 +47,7 @@ namespace XNA_Minesweeper
                         File.Delete(filename);
 
                         // Open the file, creating it if necessary.
-                        FileStream stream = File.Open(filename, FileMode.Create);
+                        using FileStream stream = File.Open(filename, FileMode.Create);
 
                         // Convert the object to XML data and put it in the stream.
                         XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
@@ -76,7 +76,7 @@ namespace XNA_Minesweeper
                 lock (storageDevice)
                 {
                     // Open a storage container.
-                    StorageContainer container = device.OpenContainer("XNAMinesweeper");
+                    using StorageContainer container = device.OpenContainer("XNAMinesweeper");
 
                     // Get the path of the save game.
                     string filename = Path.Combine(container.Path, "minesavegame.sav");
@@ -85,7 +85,7 @@ namespace XNA_Minesweeper
                     // Open the file if it exists.
                     if (File.Exists(filename))
                     {
-                        FileStream stream = File.Open(filename, FileMode.Open);
+                        using FileStream stream = File.Open(filename, FileMode.Open);
                         // Read the data from the file.
                         XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
                         data = serializer.Deserialize(stream) as SaveGameData;

@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
 using Xunit;
 using XNA_Minesweeper.Menus;
 
@@ -17,6 +19,17 @@ namespace XNA_Minesweeper.Tests
         public MenuTests(GameFixture game)
         {
             this.game = game;
+        }
+
+        static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        // The menu board's cells on screen, or those of the frame it is turning to
+        int[,] Display(string name)
+        {
+            return (int[,])Field(Field(game.Manager, "menuRenderer"), name);
         }
 
         [Fact]
@@ -46,6 +59,15 @@ namespace XNA_Minesweeper.Tests
             Assert.Equal(GameState.MainMenu, game.State);
             Assert.Equal(PlayerIndex.One, Gamer.SignedInGamers[PlayerIndex.One].PlayerIndex);
             Assert.Equal(12.5f, game.Game.SaveDataManager.GetSoloHighScores(SoloModeDifficulty.EASY)[0]);
+
+            // A save file cut short is not read, and not left open either
+            string file = Path.Combine(folder, "minesavegame.sav");
+            File.WriteAllText(file, "<SaveGameData>");
+            game.Home();
+            using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
+            File.Delete(file);
         }
         [Fact]
         public void MainMenuChoicesReachTheirScreensAndQuitEndsTheGame()
@@ -83,6 +105,10 @@ namespace XNA_Minesweeper.Tests
             game.Choose(() => (int)((MainMenu)game.Menu).Selection, (int)MainMenu.MainMenuSelection.Solo);
             game.Press(Keys.Enter);
 
+            // One long frame finishes the menu board's turn to the new screen
+            game.Step(1f);
+            Assert.Equal(Display("nextTileDisplay"), Display("tileDisplay"));
+
             SoloMenu.SoloMenuSelection[] choices =
                 { SoloMenu.SoloMenuSelection.EasySweeper, SoloMenu.SoloMenuSelection.MediumSweeper, SoloMenu.SoloMenuSelection.HardSweeper };
             GameState[] games = { GameState.SoloEasy, GameState.SoloMedium, GameState.SoloHard };
@@ -107,6 +133,7 @@ namespace XNA_Minesweeper.Tests
                 game.Press(Keys.Escape);
                 Assert.Equal(GameState.SoloMenu, game.State);
                 Assert.Equal(choices[i], ((SoloMenu)game.Menu).Selection);
+                Assert.Same(Field(game.Manager, "bgMenuMusic"), MediaPlayer.Queue.ActiveSong);
             }
 
             game.Press(Keys.Escape);

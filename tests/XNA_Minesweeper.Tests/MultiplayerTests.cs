@@ -62,13 +62,13 @@ namespace XNA_Minesweeper.Tests
         }
 
         // The player's own D-pad held, frames of 0.1 s (a tile each), rows first, until the cursor is on the cell
-        // (steered by the unclipped position: a cursor handed on with the turn can swallow a step)
+        // (steered by the unclipped position's tile: a cursor handed on with the turn can swallow a step)
         void MoveTo(PlayerInfo player, Vector2 cell)
         {
             GamePadHelper pad = game.Game.GamePadHelper;
             for (int i = 0; i < 60 && player.CursorPos != cell; i++)
             {
-                Vector2 at = player.NonclippedCursorPos;
+                Vector2 at = new Vector2((int)player.NonclippedCursorPos.X, (int)player.NonclippedCursorPos.Y);
                 Buttons dpad = (at.Y < cell.Y) ? Buttons.DPadDown : (at.Y > cell.Y) ? Buttons.DPadUp
                     : (at.X < cell.X) ? Buttons.DPadRight : Buttons.DPadLeft;
                 pad.CurrGamePadState[(int)player.ControllerIndex] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, dpad);
@@ -77,6 +77,23 @@ namespace XNA_Minesweeper.Tests
             pad.CurrGamePadState[(int)player.ControllerIndex] = new GamePadState();
             game.Step();
             Assert.Equal(cell, player.CursorPos);
+        }
+
+        // The player moves there, lets the turn run into its warning beeps, and presses A: the next
+        // turn's first beep is due at 10 s again
+        void OpenAfterTheBeeps(PlayerInfo player, Vector2 cell, Func<float> timeRemaining)
+        {
+            MoveTo(player, cell);
+            while (timeRemaining() > 4f)
+                game.Step(0.1f);
+            game.Press(player.ControllerIndex, Buttons.A);
+            Assert.Equal(10000f, game.Menu.GetType().GetField("m_nextBeepTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Menu));
+        }
+
+        // How many handlers an event of the networking singleton has
+        static int Handlers(string name)
+        {
+            return ((Delegate)typeof(Networking).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Networking.Instance)).GetInvocationList().Length;
         }
 
         // A turn's 15 s run out without a move, in frames of 1 s
@@ -165,6 +182,7 @@ namespace XNA_Minesweeper.Tests
         {
             OpenLobby(Mode.Gem);
             List<PlayerInfo> players = game.Menu.Players;
+            int[] handlers = { Handlers("InvitedGameFull"), Handlers("GameEnded") };
             Assert.Equal("YOU NEED 2 OR MORE PLAYERS", Row("lobbyFrame", 8));
             game.Press(PlayerIndex.One, Buttons.Start);
             Assert.Equal(GameState.GemMenu, game.State);
@@ -201,6 +219,7 @@ namespace XNA_Minesweeper.Tests
             game.Press(PlayerIndex.Two, Buttons.A);
             Assert.Equal(GameState.GemMenu, game.State);
             Assert.Equal(2, game.Menu.Players.Count);
+            Assert.Equal(handlers, new[] { Handlers("InvitedGameFull"), Handlers("GameEnded") });
             game.Press(Keys.Escape);
             Assert.Equal(GameState.MultiMenu, game.State);
         }
@@ -273,7 +292,7 @@ namespace XNA_Minesweeper.Tests
             Assert.Equal(closed, Cells(IsClosed).Count());
 
             // A safe tile passes the turn, and the cursor with it
-            Open(one, Cells(c => !IsBomb(c) && IsClosed(c)).First());
+            OpenAfterTheBeeps(one, Cells(c => !IsBomb(c) && IsClosed(c)).First(), gems.GetCurrPlayerTimeRemaining);
             Assert.Equal(1, gems.CurrPlayerTurn);
             Assert.Equal(one.CursorPos, two.CursorPos);
 
@@ -324,7 +343,7 @@ namespace XNA_Minesweeper.Tests
                 if (lives > 0)
                 {
                     Assert.Equal(1, survivor.CurrPlayerTurn);
-                    Open(two, Cells(c => !IsBomb(c) && IsClosed(c)).First());
+                    OpenAfterTheBeeps(two, Cells(c => !IsBomb(c) && IsClosed(c)).First(), survivor.GetCurrPlayerTimeRemaining);
                     Assert.Equal(0, survivor.CurrPlayerTurn);
                 }
             }
@@ -380,6 +399,18 @@ namespace XNA_Minesweeper.Tests
             game.Step();
             Assert.DoesNotContain(board.Tiles, t => t.Highlighted);
 
+            // Both flick their sticks at once, let go, and flick again: half a tile each time, for each
+            for (int flick = 0; flick < 2; flick++)
+            {
+                float oneX = one.NonclippedCursorPos.X, twoX = two.NonclippedCursorPos.X;
+                pad.CurrGamePadState[0] = new GamePadState(Vector2.UnitX, Vector2.Zero, 0, 0, 0);
+                pad.CurrGamePadState[1] = new GamePadState(-Vector2.UnitX, Vector2.Zero, 0, 0, 0);
+                game.Step();
+                pad.CurrGamePadState[0] = pad.CurrGamePadState[1] = new GamePadState();
+                game.Step();
+                Assert.Equal(new[] { oneX + 0.5f, twoX - 0.5f }, new[] { one.NonclippedCursorPos.X, two.NonclippedCursorPos.X });
+            }
+
             // Player one on a number in the left half, player two in the right half, A at once
             Vector2 left = Cells(c => c.X < 15 && c.Y > 0 && IsNumber(c)).First();
             Vector2 right = Cells(c => c.X >= 15 && c.Y > 0 && IsNumber(c)).First();
@@ -413,6 +444,19 @@ namespace XNA_Minesweeper.Tests
                 new[] { Row("endGameFrame", 0), Row("endGameFrame", 3), Row("endGameFrame", 4) });
             game.Press(Keys.Escape);
             Assert.Equal(GameState.MultiMenu, game.State);
+        }
+
+        [Fact]
+        public void AHeldOverAResetIsIgnoredTillReleasedAndNoOtherButtonIs()
+        {
+            GamePadHelper pad = game.Game.GamePadHelper;
+            pad.CurrGamePadState[1] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.A | Buttons.B);
+            pad.Reset();
+            bool[] pressed = { pad.IsButtonPressed(PlayerIndex.Two, Buttons.A), pad.IsButtonPressed(PlayerIndex.Two, Buttons.B) };
+            pad.CurrGamePadState[1] = new GamePadState();
+            game.Step();
+            game.Step();
+            Assert.Equal(new[] { false, true }, pressed);
         }
 
         [Fact]

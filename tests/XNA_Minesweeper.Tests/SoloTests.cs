@@ -145,6 +145,7 @@ namespace XNA_Minesweeper.Tests
             MoveTo((int)number.X, (int)number.Y);
             game.Press(Keys.Space);
             Assert.Equal(TileType.TileBombWrong, board.GetTile(bombNext).VisibleType);
+            Assert.Equal(8, board.BombsRemaining);
             Assert.False(game.Menu.Players[0].IsAlive);
 
             List<float> before = new List<float>(game.Game.SaveDataManager.GetSoloHighScores(SoloModeDifficulty.EASY));

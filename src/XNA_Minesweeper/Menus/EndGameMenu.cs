@@ -314,6 +314,7 @@ namespace XNA_Minesweeper.Menus
                 else
                 {
                     GameManager.GameStateData.GameState = GameState.MultiMenu;
+                    networking.GameEnded -= new EventHandler<GameEndedEventArgs>(networking_GameEnded);
                     if (networking.InGame != Networking.GameStatus.NotConnected)
                     {
                         networking.Reset();
@@ -348,6 +349,7 @@ namespace XNA_Minesweeper.Menus
                         networking.EndGame();
                     }
 
+                    networking.GameEnded -= new EventHandler<GameEndedEventArgs>(networking_GameEnded);
                     GameManager.GameStateData.GameState = NextState;
                     return false;
                 }

@@ -288,6 +288,8 @@ namespace XNA_Minesweeper.Menus
 		public void ResetTimer()
 		{
 			m_currPlayerTurnTimer = 0;
+			m_nextBeepTime = 10000f;
+			m_timerBeepDelay = 1000f;
 		}
 
 		/// <summary>

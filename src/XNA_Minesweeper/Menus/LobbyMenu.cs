@@ -77,6 +77,7 @@ namespace XNA_Minesweeper.Menus
         {
             SignedInGamer.SignedIn -= new EventHandler<SignedInEventArgs>(SignedInGamer_SignedIn);
             SignedInGamer.SignedOut -= new EventHandler<SignedOutEventArgs>(SignedInGamer_SignedOut);
+            networking.InvitedGameFull -= new EventHandler<InviteAcceptedEventArgs>(networking_InvitedGameFull);
             networking.GameFound -= new EventHandler(networking_GameFound);
             networking.PlayerLeft -= new EventHandler<GamerLeftEventArgs>(networking_PlayerLeft);
             networking.PlayerJoined -= new EventHandler<GamerJoinedEventArgs>(networking_PlayerJoined);
@@ -552,6 +553,7 @@ namespace XNA_Minesweeper.Menus
         {
             if(!waitingForSignin)
                 return;
+            waitingForSignin = false;
 
             if (!signedInGamersPlaying.Contains(e.Gamer))
             {

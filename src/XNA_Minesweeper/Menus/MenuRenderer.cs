@@ -300,7 +300,7 @@ namespace XNA_Minesweeper.Menus
                 } 
                 
                 {
-                    int drawToIndex = (int)(boardWidth * currentTimer / updateTimeLength) + 1;
+                    int drawToIndex = nextDisplayLoaded ? (int)(boardWidth * currentTimer / updateTimeLength) + 1 : boardWidth;
                     for (int numX = 0; numX < drawToIndex; ++numX)
                     {
                         for (int numY = 0; numY < boardHeight; ++numY)

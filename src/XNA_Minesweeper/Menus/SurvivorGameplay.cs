@@ -239,6 +239,8 @@ namespace XNA_Minesweeper.Menus
 		public void ResetTimer()
 		{
 			m_currPlayerTurnTimer = 0.0f;
+			m_nextBeepTime = 10000.0f; // reset time till first beep
+			m_timerBeepDelay = 1000.0f; // reset interval of beeps
 		}
 
 		public float GetCurrPlayerTimeRemaining()

@@ -9,7 +9,7 @@ namespace XNA_Minesweeper.Menus {
         protected Game1 game;
 
         protected float[] m_inputDelay = new float[4];
-        float m_prevInput;
+        float[] m_prevInput = new float[4];
 
         public BaseInputHandler(Game1 game) {
             this.game = game;
@@ -37,13 +37,12 @@ namespace XNA_Minesweeper.Menus {
                 offset = (float)(gameTime.ElapsedGameTime.TotalMilliseconds / 100.0f);
                 Vector2 joystickInput = gpState.ThumbSticks.Left;
                 float magnitude = joystickInput.Length();
-                if (magnitude - m_prevInput > 0.75f) {
+                if (magnitude - m_prevInput[(int)p.ControllerIndex] > 0.75f) {
                     offset = 0.5f;
                 }
                 else {
                     offset *= magnitude;
                 }
-                m_prevInput = magnitude;
 
                 if (joystickInput.X > 0.1f) {
                     p.NonclippedCursorPos.X += offset;
@@ -108,6 +107,7 @@ namespace XNA_Minesweeper.Menus {
                 }
                 moved = true;
             }
+            m_prevInput[(int)p.ControllerIndex] = gpState.ThumbSticks.Left.Length();
             if (moved) {
                 p.LocalCursorPos.X = (int)p.NonclippedCursorPos.X;
                 p.LocalCursorPos.Y = (int)p.NonclippedCursorPos.Y;
