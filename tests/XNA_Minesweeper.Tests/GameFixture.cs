@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
@@ -53,6 +54,12 @@ namespace XNA_Minesweeper.Tests
                 SoloGameplay solo = Menu as SoloGameplay;
                 return (solo != null) ? solo.GameBoard : ((BaseOnlineGameplay)Menu).GameBoard;
             }
+        }
+
+        // A private field of the game's own objects
+        public static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         // One frame of the game's own update and render, with the input states as the test set them.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -21,15 +20,10 @@ namespace XNA_Minesweeper.Tests
             this.game = game;
         }
 
-        static object Field(object owner, string name)
-        {
-            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
         // The menu board's cells on screen, or those of the frame it is turning to
         int[,] Display(string name)
         {
-            return (int[,])Field(Field(game.Manager, "menuRenderer"), name);
+            return (int[,])GameFixture.Field(GameFixture.Field(game.Manager, "menuRenderer"), name);
         }
 
         [Fact]
@@ -133,7 +127,7 @@ namespace XNA_Minesweeper.Tests
                 game.Press(Keys.Escape);
                 Assert.Equal(GameState.SoloMenu, game.State);
                 Assert.Equal(choices[i], ((SoloMenu)game.Menu).Selection);
-                Assert.Same(Field(game.Manager, "bgMenuMusic"), MediaPlayer.Queue.ActiveSong);
+                Assert.Same(GameFixture.Field(game.Manager, "bgMenuMusic"), MediaPlayer.Queue.ActiveSong);
             }
 
             game.Press(Keys.Escape);

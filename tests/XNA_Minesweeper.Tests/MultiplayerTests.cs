@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -50,7 +49,7 @@ namespace XNA_Minesweeper.Tests
         // The text on a row of a menu board (the lobby's or the end screen's frame)
         string Row(string frame, int row)
         {
-            int[,] cells = (int[,])game.Menu.GetType().GetField(frame, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Menu);
+            int[,] cells = (int[,])GameFixture.Field(game.Menu, frame);
             char[] text = new char[cells.GetLength(1)];
             for (int x = 0; x < text.Length; x++)
             {
@@ -87,13 +86,13 @@ namespace XNA_Minesweeper.Tests
             while (timeRemaining() > 4f)
                 game.Step(0.1f);
             game.Press(player.ControllerIndex, Buttons.A);
-            Assert.Equal(10000f, game.Menu.GetType().GetField("m_nextBeepTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Menu));
+            Assert.Equal(10000f, GameFixture.Field(game.Menu, "m_nextBeepTime"));
         }
 
         // How many handlers an event of the networking singleton has
         static int Handlers(string name)
         {
-            return ((Delegate)typeof(Networking).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Networking.Instance)).GetInvocationList().Length;
+            return ((Delegate)GameFixture.Field(Networking.Instance, name)).GetInvocationList().Length;
         }
 
         // A turn's 15 s run out without a move, in frames of 1 s
